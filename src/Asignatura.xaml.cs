@@ -229,7 +229,7 @@ namespace CampusIXTEVEL
             }
             else
             {
-                Board board = (Board)lbBoards.SelectedItem;
+                Clases.Board board = (Clases.Board)lbBoards.SelectedItem;
                 // The target page receives both the subject id from this page's query and the
                 // chosen board's id.
                 NavigationService.Navigate(new Uri("/Board.xaml?idSubject=" + _id + "&idBoard=" + board.id, UriKind.Relative));

@@ -1,6 +1,5 @@
 using CampusIXTEVEL.Clases;
 using CampusIXTEVEL.Recursos;
-using Microsoft.Runtime.CompilerServices;
 using Microsoft.Phone.Controls;
 using Newtonsoft.Json;
 using System;
