@@ -137,7 +137,7 @@ namespace CampusIXTEVEL.Clases
                 peticion.Timeout = timeOut;
             }
            
-            peticion.AddParameter("access_token", LicenciaActual.Licencia.access_token);
+            peticion.AddQueryParameter("access_token", LicenciaActual.Licencia.access_token);
             peticion.AddParameter("client_id", "YOUR_CLIENT_ID");
             peticion.AddParameter("client_secret", "YOUR_CLIENT_SECRET");
             peticion.RequestFormat = DataFormat.Json;
@@ -185,6 +185,15 @@ namespace CampusIXTEVEL.Clases
         public static RestRequest ConstruyePeticion(string uriFuncion, Dictionary<string, string> parametros)
         {
             return ConstruyePeticion(uriFuncion, parametros, 0);
+        }
+
+        public async static Task<Licencia> GetLicencia(string usuario, string clave)
+        {
+            var data = new Dictionary<string, string>();
+            data.Add("grant_type", "password");
+            data.Add("username", usuario);
+            data.Add("password", clave);
+            return await Procedimientos.ExecuteAsync<Licencia>(Procedimientos.ConstruyePeticion("/oauth/token", data, 0, Method.POST, null));
         }
 
         public static async Task<InboxMapping> GetInbox()
