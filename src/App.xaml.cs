@@ -50,6 +50,7 @@ namespace CampusIXTEVEL
         // This code will not execute when the application is reactivated
         private void Application_Launching(object sender, LaunchingEventArgs e)
         {
+            Clases.Procedimientos.CargarIdioma();
         }
 
         // Code to execute when the application is activated (brought to foreground)

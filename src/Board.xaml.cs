@@ -40,8 +40,8 @@ namespace CampusIXTEVEL
         }
 
         /// <summary>
-        /// Runs as async void and is not awaited, so the message page can load and draw its paging
-        /// before _board is set.
+        /// Runs as async void and is not awaited, so the message page can load before _board is set;
+        /// the paging is drawn again once it is.
         /// </summary>
         private async void CargarBoard()
         {
@@ -58,6 +58,7 @@ namespace CampusIXTEVEL
                         _board = board;
                     }
                 }
+                ActualizaPaginacion();
 
             }
             catch (Exception ex)

@@ -25,7 +25,7 @@ namespace CampusIXTEVEL
         }
         /// <summary>
         /// Neither load is awaited, so the page count may be computed before the total arrives;
-        /// ActualizaPaginacion then shows nothing.
+        /// the total's load then draws it again.
         /// </summary>
         private void Inicializar()
         {
@@ -49,6 +49,7 @@ namespace CampusIXTEVEL
             try
             {
                 _bandejaDeEntrada = await Procedimientos.GetInbox();
+                ActualizaPaginacion();
             }
             catch (Exception ex)
             {
