@@ -103,7 +103,11 @@ namespace System.Windows
                     case "type":
                         var texto = partes.Length > 2 ? partes[2] : "";
                         if (elemento is PasswordBox clave) accion = () => clave.Password = texto;
-                        else accion = () => ((TextBox)elemento).Text = texto;
+                        else
+                        {
+                            var caja = (TextBox)elemento;
+                            accion = () => caja.Text = texto;
+                        }
                         break;
                     case "click":
                         accion = ((Button)elemento).Pulsar;
@@ -121,8 +125,9 @@ namespace System.Windows
                         }
                         else
                         {
+                            var lista = (ListBox)elemento;
                             var indice = int.Parse(partes[2]);
-                            accion = () => ((ListBox)elemento).SelectedIndex = indice;
+                            accion = () => lista.SelectedIndex = indice;
                         }
                         break;
                     case "back":
@@ -135,7 +140,7 @@ namespace System.Windows
                         throw new ArgumentException("commands: type NAME TEXT, click NAME, tap NAME [ROW], select NAME INDEX|yyyy-MM-dd, back, screen");
                 }
             }
-            catch (Exception ex) when (!(ex is NullReferenceException))
+            catch (Exception ex)
             {
                 Salida.WriteLine("? " + ex.Message);
                 return;
