@@ -161,9 +161,9 @@ namespace CampusIXTEVEL.Clases
             bool success = false;
 
             var trustedHandler = new HttpClientHandler();
-            var httpClient = new HttpClient(trustedHandler);
+            using var httpClient = new HttpClient(trustedHandler);
 
-            var request = new HttpRequestMessage(System.Net.Http.HttpMethod.Post, "http://campus-api.example:8080/webapps/campusapi" + URI + "?access_token=" + token);
+            using var request = new HttpRequestMessage(System.Net.Http.HttpMethod.Post, "http://campus-api.example:8080/webapps/campusapi" + URI + "?access_token=" + token);
             StringContent stringContent = new StringContent(JSONObject);
             stringContent.Headers.Remove("Content-Type");
             stringContent.Headers.Add("Content-Type", "application/json");
@@ -175,7 +175,7 @@ namespace CampusIXTEVEL.Clases
                 request.Headers.TransferEncodingChunked = true;
             }
 
-            var response = await httpClient.SendAsync(request);
+            using var response = await httpClient.SendAsync(request);
 
             success = response.IsSuccessStatusCode;
 
@@ -306,7 +306,7 @@ namespace CampusIXTEVEL.Clases
         public static void GuardarCultura(CultureInfo cultura)
         {
             var fileName = "CULTURA";
-            var store = IsolatedStorageFile.GetUserStoreForApplication();
+            using (var store = IsolatedStorageFile.GetUserStoreForApplication())
             using (var sw = store.CreateFile(fileName))
             {
                 if (sw != null)
@@ -333,8 +333,8 @@ namespace CampusIXTEVEL.Clases
                     {
                         if (sw != null)
                         {
-                            var data = new byte[5];
-                            var numBytes = sw.Read(data, 0, 5);
+                            var data = new byte[sw.Length];
+                            var numBytes = sw.Read(data, 0, data.Length);
                             if (numBytes > 0)
                             {
                                 var name = Encoding.UTF8.GetString(data, 0, numBytes);

@@ -119,11 +119,11 @@ namespace CampusIXTEVEL.Tests
             try
             {
                 store.DeleteFile("CULTURA");
-                CultureInfo.CurrentCulture = new CultureInfo("es-ES");
-                Assert.Contains("calEventos: " + mes.ToString("MMMM yyyy", new CultureInfo("es-ES")), Arrancar());
+                CultureInfo.CurrentCulture = new CultureInfo("es-419");
+                Assert.Contains("calEventos: " + mes.ToString("MMMM yyyy", new CultureInfo("es-419")), Arrancar());
                 CultureInfo.CurrentCulture = new CultureInfo("en-US");
-                Assert.Contains("calEventos: " + mes.ToString("MMMM yyyy", new CultureInfo("es-ES")), Arrancar());
-                Assert.Equal("es-ES", CultureInfo.CurrentUICulture.Name);
+                Assert.Contains("calEventos: " + mes.ToString("MMMM yyyy", new CultureInfo("es-419")), Arrancar());
+                Assert.Equal("es-419", CultureInfo.CurrentUICulture.Name);
             }
             finally
             {
