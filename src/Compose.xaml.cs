@@ -47,7 +47,7 @@ namespace CampusIXTEVEL
 
         private void btnEnviar_Click(object sender, RoutedEventArgs e)
         {
-            // The address is trimmed for validation only; the untrimmed text is what gets sent.
+            // The address is trimmed for validation and for sending.
             if (!this.IsValidEmail(txtTo.Text.Trim()))
             {
                 MessageBox.Show(AppResources.InvalidEmail + " (" + txtTo.Text + ")");
@@ -62,14 +62,18 @@ namespace CampusIXTEVEL
             }
         }
         /// <summary>
-        /// Reads _actualUser.email, so it throws if the user has not loaded yet.
+        /// Sends from _actualUser.email, loading the user first if it has not loaded yet.
         /// </summary>
         private async void CargaMensaje()
         {
             MessageMapping message = new MessageMapping();
             message.body = txtContent.Text;
             message.subject = txtSubject.Text;
-            message.to = txtTo.Text;
+            message.to = txtTo.Text.Trim();
+            if (_actualUser == null)
+            {
+                _actualUser = await Procedimientos.GetUser();
+            }
             message.from = _actualUser.email;
             string jsonMessage = Newtonsoft.Json.JsonConvert.SerializeObject(message);
             // Only a true result counts as sent; any other outcome shows the error message.
@@ -86,11 +90,11 @@ namespace CampusIXTEVEL
         }
         /// <summary>
         /// Accepts a quoted or dotted local part, then a bracketed IPv4 literal or a domain ending
-        /// in a 2 to 3 letter label.
+        /// in a label of 2 or more letters.
         /// </summary>
         private bool IsValidEmail(string strIn)
         {
-            return Regex.IsMatch(strIn, @"^(?(\"")(\""[^\""]+?\""@)|(([0-9a-zA-Z]((\.(?!\.))|[-!#\$%&'\*\+/=\?\^`\{\}\|~\w])*)(?<=[0-9a-zA-Z])@))(?(\[)(\[(\d{1,3}\.){3}\d{1,3}\])|(([0-9a-zA-Z][-\w]*[0-9a-zA-Z]\.)+[a-zA-Z]{2,3}))$" );
+            return Regex.IsMatch(strIn, @"^(?(\"")(\""[^\""]+?\""@)|(([0-9a-zA-Z]((\.(?!\.))|[-!#\$%&'\*\+/=\?\^`\{\}\|~\w])*)(?<=[0-9a-zA-Z])@))(?(\[)(\[(\d{1,3}\.){3}\d{1,3}\])|(([0-9a-zA-Z]([-\w]*[0-9a-zA-Z])?\.)+[a-zA-Z]{2,}))$" );
         }
 
     }

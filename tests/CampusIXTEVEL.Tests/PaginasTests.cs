@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.IO.IsolatedStorage;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 using static CampusIXTEVEL.Tests.Telefono;
 
@@ -101,9 +102,11 @@ namespace CampusIXTEVEL.Tests
             using (new Servidor())
             {
                 var salida = Arrancar(Comandos("click btnRedactar", "type txtTo jordi@campus", "click btnEnviar",
-                    "type txtTo jordi@campus.edu", "click btnEnviar", "type txtSubject Grupo", "type txtContent El jueves a las seis", "click btnEnviar"));
+                    "type txtTo jordi@campus.edu", "click btnEnviar", "type txtSubject Grupo", "type txtContent El jueves a las seis", "click btnEnviar",
+                    "type txtTo tutor@m.campus.info", "click btnEnviar"));
                 Assert.Contains("MessageBox: Invalid email address (jordi@campus)", salida);
                 Assert.Contains("MessageBox: The subject and the body are empty", salida);
+                Assert.Equal(2, Regex.Matches(salida, "MessageBox: Message sent\n").Count);
                 Assert.EndsWith("MessageBox: Message sent\n" + UltimaPantalla(salida), salida);
 
                 var bandeja = UltimaPantalla(Arrancar("type txtUsuario jordi", "type txtClave jordi2026", "click btnEntrar", "click btnBandeja"));
