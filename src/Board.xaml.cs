@@ -84,15 +84,19 @@ namespace CampusIXTEVEL
         }
 
         /// <summary>
-        /// Reads _board.totalMessages, so this throws while _board is still null.
+        /// Does nothing while _board is null, as there is no total to page against.
         /// </summary>
         private void btnNext_Tap(object sender, GestureEventArgs e)
         {
-            _indice = _indice + _NumMensajes;
-            // With totalMessages 25, going from 20 to 30 sets _indice to 24.
-            if (_indice > _board.totalMessages)
+            if (_board == null)
             {
-                _indice = _board.totalMessages - 1;
+                return;
+            }
+            _indice = _indice + _NumMensajes;
+            // Past the last message the last page stays: with totalMessages 25, from 20 it stays 20.
+            if (_indice >= _board.totalMessages)
+            {
+                _indice = _indice - _NumMensajes;
             }
             CargarMensajes();
         }
@@ -114,8 +118,8 @@ namespace CampusIXTEVEL
         {
             if (this._board != null)
             {
-                // Integer division. 25 messages gives 25/10+1 = 3, and an exact 20 also gives 3.
-                long numPags = _board.totalMessages / _NumMensajes + 1;
+                // Integer division rounding up. 25 messages give 3 pages, an exact 20 gives 2, none gives 1.
+                long numPags = (_board.totalMessages - 1) / _NumMensajes + 1;
                 long pagActual = _indice / _NumMensajes + 1;
                 // The total comes first, then the current page. For example, _indice 0 of 25 shows
                 // "3/1".

@@ -73,15 +73,19 @@ namespace CampusIXTEVEL
         }
 
         /// <summary>
-        /// Throws if the inbox totals have not loaded, because _bandejaDeEntrada is still null.
+        /// Does nothing while the inbox totals have not loaded, because _bandejaDeEntrada is still null.
         /// </summary>
         private void btnNext_Tap(object sender, System.Windows.Input.GestureEventArgs e)
         {
-            _indice = _indice + _NumMensajes;
-            // Only moving past the total is clamped; e.g. total 25 at index 20 gives 30, then 24.
-            if(_indice>_bandejaDeEntrada.totalMessages)
+            if (_bandejaDeEntrada == null)
             {
-                _indice = (int)_bandejaDeEntrada.totalMessages-1;
+                return;
+            }
+            _indice = _indice + _NumMensajes;
+            // Past the last message the last page stays; e.g. total 25 at index 20 stays 20.
+            if(_indice>=_bandejaDeEntrada.totalMessages)
+            {
+                _indice = _indice-_NumMensajes;
             }
             CargarMensajes();
 
@@ -101,14 +105,14 @@ namespace CampusIXTEVEL
         }
 
         /// <summary>
-        /// Pages are total/size + 1, e.g. 25 messages give 3 and an index of 20 gives page 3; the
-        /// text is written as total/current.
+        /// Pages are (total-1)/size + 1, e.g. 25 messages give 3, 20 give 2 and none 1; an index of 20
+        /// gives page 3; the text is written as total/current.
         /// </summary>
         private void ActualizaPaginacion()
         {
             if (_bandejaDeEntrada != null)
             {
-                long totalPagina = (_bandejaDeEntrada.totalMessages / _NumMensajes)+1;
+                long totalPagina = ((_bandejaDeEntrada.totalMessages-1) / _NumMensajes)+1;
                 long paginaActual = (_indice / _NumMensajes)+1;
                 tbPaginacion.Text = totalPagina + "/" + paginaActual;
             }

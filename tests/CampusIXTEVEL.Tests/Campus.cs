@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -45,12 +46,30 @@ namespace CampusIXTEVEL.Tests
     {
         /// <summary>
         /// Launches the app on the stand-in phone, types the commands and returns each screen and message.
+        /// An Action among the commands runs when the phone reads that far.
         /// </summary>
-        public static string Arrancar(params string[] comandos)
+        public static string Arrancar(params object[] comandos)
         {
             var salida = new StringWriter();
-            System.Windows.Telefono.Arrancar(() => new App(), new StringReader(string.Join("\n", comandos)), salida);
+            System.Windows.Telefono.Arrancar(() => new App(), new Ordenes(comandos), salida);
             return salida.ToString();
+        }
+
+        private sealed class Ordenes : TextReader
+        {
+            private readonly Queue<object> _ordenes;
+
+            public Ordenes(object[] ordenes) => _ordenes = new Queue<object>(ordenes);
+
+            public override string ReadLine()
+            {
+                while (_ordenes.Count > 0 && _ordenes.Peek() is Action accion)
+                {
+                    _ordenes.Dequeue();
+                    accion();
+                }
+                return _ordenes.Count > 0 ? (string)_ordenes.Dequeue() : null;
+            }
         }
 
         public static string[] SesionDeAna = { "type txtUsuario ana", "type txtClave ana2026", "click btnEntrar" };

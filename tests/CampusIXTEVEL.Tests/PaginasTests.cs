@@ -13,7 +13,7 @@ namespace CampusIXTEVEL.Tests
     /// </summary>
     public class PaginasTests
     {
-        private static string[] Comandos(params string[] comandos) => SesionDeAna.Concat(comandos).ToArray();
+        private static object[] Comandos(params object[] comandos) => SesionDeAna.Concat(comandos).ToArray();
 
         [Fact]
         public void ElInicioDeSesionCargaLasAsignaturasYLosEventos()
@@ -66,30 +66,41 @@ namespace CampusIXTEVEL.Tests
         {
             using (new Servidor())
             {
-                var pantallas = Pantallas(Arrancar(Comandos("select lbAsignaturas 0", "select lbBoards 0", "tap btnNext", "tap btnBack", "tap lbMensajes 1")));
-                Assert.Contains("tbPaginacion: 2/1\n", pantallas[^4]);
-                Assert.Equal(10, Filas(pantallas[^4], "lbMensajes").Length);
-                Assert.Contains("tbPaginacion: 2/2\n", pantallas[^3]);
+                var pantallas = Pantallas(Arrancar(Comandos("select lbAsignaturas 0", "select lbBoards 0", "tap btnNext", "tap btnNext", "tap btnBack", "tap lbMensajes 1")));
+                Assert.Contains("tbPaginacion: 2/1\n", pantallas[^5]);
+                Assert.Equal(10, Filas(pantallas[^5], "lbMensajes").Length);
+                Assert.Contains("tbPaginacion: 2/2\n", pantallas[^4]);
                 Assert.Equal(new[] { "[0] Foro de presentación | jordi@campus.edu | 2026-11-15T10:10:00.000Z", "[1] Recordatorio: práctica final | marta@campus.edu | 2026-11-22T10:11:00.000Z" },
-                    Filas(pantallas[^3], "lbMensajes"));
-                Assert.Equal(pantallas[^4], pantallas[^2]);
+                    Filas(pantallas[^4], "lbMensajes"));
+                Assert.Equal(pantallas[^4], pantallas[^3]);
+                Assert.Equal(pantallas[^5], pantallas[^2]);
                 Assert.StartsWith("== /Message.xaml?idMessage=2&tipoMensaje=Board&idSubject=4213&idBoard=6263", pantallas[^1]);
                 Assert.Contains("txtSubject: Calendario de actividades\n", pantallas[^1]);
                 Assert.Contains("txtFrom: jordi@campus.edu\n", pantallas[^1]);
             }
+
+            var servidor = new Servidor();
+            var caido = Arrancar(Comandos("select lbAsignaturas 0", (Action)servidor.Dispose, "select lbBoards 0", "tap btnNext"));
+            Assert.Contains("MessageBox: Error loading inbox: ", caido);
+            Assert.DoesNotContain("Unhandled exception", caido);
         }
 
         [Fact]
         public void LaBandejaPaginaYAbreUnMensaje()
         {
+            var sinServidor = Arrancar("click btnBandeja", "tap btnNext", "back");
+            Assert.DoesNotContain("Unhandled exception", sinServidor);
+            Assert.StartsWith("== /MainPage.xaml", UltimaPantalla(sinServidor));
+
             using (new Servidor())
             {
-                var pantallas = Pantallas(Arrancar(Comandos("click btnBandeja", "tap btnNext", "tap lbMensajes 0")));
-                Assert.Contains("tbPaginacion: 2/1\n", pantallas[^3]);
-                Assert.Equal("[0] Apuntes compartidos | marta@campus.edu", Filas(pantallas[^3], "lbMensajes")[0]);
-                Assert.Equal(10, Filas(pantallas[^3], "lbMensajes").Length);
-                Assert.Contains("tbPaginacion: 2/2\n", pantallas[^2]);
-                Assert.Equal(3, Filas(pantallas[^2], "lbMensajes").Length);
+                var pantallas = Pantallas(Arrancar(Comandos("click btnBandeja", "tap btnNext", "tap btnNext", "tap lbMensajes 0")));
+                Assert.Contains("tbPaginacion: 2/1\n", pantallas[^4]);
+                Assert.Equal("[0] Apuntes compartidos | marta@campus.edu", Filas(pantallas[^4], "lbMensajes")[0]);
+                Assert.Equal(10, Filas(pantallas[^4], "lbMensajes").Length);
+                Assert.Contains("tbPaginacion: 2/2\n", pantallas[^3]);
+                Assert.Equal(3, Filas(pantallas[^3], "lbMensajes").Length);
+                Assert.Equal(pantallas[^3], pantallas[^2]);
                 Assert.StartsWith("== /Message.xaml?idMessage=1003", pantallas[^1]);
                 Assert.Contains("txtSubject: Acceso a la biblioteca\n", pantallas[^1]);
                 Assert.Contains("txtTo: ana@campus.edu\n", pantallas[^1]);
