@@ -200,13 +200,14 @@ namespace CampusIXTEVEL
             }
             else
             {
-                // The user confirms before the link leaves the app; Cancel keeps the item
-                // selected, so choosing it again raises no change event.
+                // The user confirms before the link leaves the app; the selection is cleared
+                // afterwards, so the same item can be chosen again.
                 MessageBoxResult result =  MessageBox.Show(CampusIXTEVEL.Recursos.AppResources.DoYouWantOpen + " " + 
                     _materials.materials[lbMaterials.SelectedIndex].url + "?",string.Empty,MessageBoxButton.OKCancel);
 
                 if (result.Equals(MessageBoxResult.Cancel))
                 {
+                    lbMaterials.SelectedIndex = -1;
                     return;
                 }
 
@@ -216,6 +217,7 @@ namespace CampusIXTEVEL
                 // unchanged while the dialog was open.
                 webBrowserTask.URL = _materials.materials[lbMaterials.SelectedIndex].url;
                 webBrowserTask.Show();
+                lbMaterials.SelectedIndex = -1;
             }
 
         }
