@@ -18,8 +18,6 @@ namespace CampusIXTEVEL.Clases
     {
         public static void LlamadaAsincronica(RestClient cliente, RestRequest peticio, Action<String> callback)
         {
-            AutoResetEvent waitHandle = new AutoResetEvent(false);
-
             cliente.ExecuteAsync(peticio, response =>
             {
                 if (response.ResponseStatus == ResponseStatus.Completed)
@@ -85,8 +83,7 @@ namespace CampusIXTEVEL.Clases
             {
                 if (resp.ResponseStatus != ResponseStatus.Completed)
                 {
-                    var E = new Exception(resp.ErrorMessage);
-                    tcs.TrySetException(E);
+                    tcs.TrySetException(new Exception(resp.ErrorMessage));
                     return;
                 }
 
@@ -97,8 +94,7 @@ namespace CampusIXTEVEL.Clases
                     return;
                 }
 
-                var obj = JsonConvert.DeserializeObject<T>(resp.Content);
-                tcs.TrySetResult(obj);
+                tcs.TrySetResult(JsonConvert.DeserializeObject<T>(resp.Content));
             });
 
             return await tcs.Task;
@@ -106,8 +102,7 @@ namespace CampusIXTEVEL.Clases
 
         public static RestClient ConstruyeCliente()
         {
-            var cliente = new RestClient("http://campus-api.example:8080/webapps/campusapi");
-            return cliente;
+            return new RestClient("http://campus-api.example:8080/webapps/campusapi");
         }
 
         public static string StringEncodingConvert(string strText, string strSrcEncoding, string strDestEncoding)
@@ -119,9 +114,7 @@ namespace CampusIXTEVEL.Clases
 
             var destBytes = System.Text.Encoding.Convert(srcEncoding, destEncoding, srcBytes);
 
-            string strDestText = destEncoding.GetString(destBytes, 0, destBytes.Length);
-
-            return strDestText;
+            return destEncoding.GetString(destBytes, 0, destBytes.Length);
         }
 
         public static RestRequest ConstruyePeticion(string uriFuncion, Dictionary<string, string> parametros, int timeOut)
@@ -158,8 +151,6 @@ namespace CampusIXTEVEL.Clases
 
         public async static Task<bool> Post(string URI, string token, string JSONObject)
         {
-            bool success = false;
-
             var trustedHandler = new HttpClientHandler();
             using var httpClient = new HttpClient(trustedHandler);
 
@@ -177,9 +168,7 @@ namespace CampusIXTEVEL.Clases
 
             using var response = await httpClient.SendAsync(request);
 
-            success = response.IsSuccessStatusCode;
-
-            return success;
+            return response.IsSuccessStatusCode;
         }
 
         public static RestRequest ConstruyePeticion(string uriFuncion, Dictionary<string, string> parametros)
@@ -203,14 +192,12 @@ namespace CampusIXTEVEL.Clases
 
         public static async Task<Eventos> GetEventos()
         {
-            var peticio = Procedimientos.ConstruyePeticion("/api/v1/calendar/events", new Dictionary<string, string>());
-            return await Procedimientos.ExecuteAsync<Eventos>(peticio);
+            return await Procedimientos.ExecuteAsync<Eventos>(Procedimientos.ConstruyePeticion("/api/v1/calendar/events", new Dictionary<string, string>()));
         }
 
         public async static Task<Classrooms> GetClasses()
         {
-            var peticio = Procedimientos.ConstruyePeticion("/api/v1/classrooms", new Dictionary<string, string>());
-            return await Procedimientos.ExecuteAsync<Classrooms>(peticio);
+            return await Procedimientos.ExecuteAsync<Classrooms>(Procedimientos.ConstruyePeticion("/api/v1/classrooms", new Dictionary<string, string>()));
         }
 
         public async static Task<Boards> GetBoards(int id)
@@ -235,8 +222,7 @@ namespace CampusIXTEVEL.Clases
 
         public async static Task<User> GetUser()
         {
-            var user = await Procedimientos.ExecuteAsync<User>(Procedimientos.ConstruyePeticion("/api/v1/user", new Dictionary<string, string>()));
-            return user;
+            return await Procedimientos.ExecuteAsync<User>(Procedimientos.ConstruyePeticion("/api/v1/user", new Dictionary<string, string>()));
         }
 
         public async static Task<MessageMapping> GetBoardMessage(string idSubject, string idBoard, string idMessage)
@@ -338,8 +324,7 @@ namespace CampusIXTEVEL.Clases
                             if (numBytes > 0)
                             {
                                 var name = Encoding.UTF8.GetString(data, 0, numBytes);
-                                var cultura = new CultureInfo(name);
-                                return cultura;
+                                return new CultureInfo(name);
                             }
                         }
 
