@@ -147,33 +147,28 @@ namespace CampusIXTEVEL
         private async void CargaBoards(int idAsignatura)
         {
 
-            Clases.Boards board = await Clases.Procedimientos.GetBoards(idAsignatura);
-            Boards = board;
+            Boards = await Clases.Procedimientos.GetBoards(idAsignatura);
         }
 
         private async void CargaPeople(int idAsignatura)
         {
-            Clases.People people = await Clases.Procedimientos.GetPeople(idAsignatura);
-            People = people;
+            People = await Clases.Procedimientos.GetPeople(idAsignatura);
         }
 
         private async void CargaMaterials(int idAsignatura)
         {
-            Clases.Materials materials = await Clases.Procedimientos.GetMaterials(idAsignatura);
-            Materials = materials;
+            Materials = await Clases.Procedimientos.GetMaterials(idAsignatura);
         }
 
         private async void CargaResources(int idAsignatura)
         {
 
-            Clases.ResourcesMapping resources = await Clases.Procedimientos.GetResources(idAsignatura);
-            Resources = resources;
+            Resources = await Clases.Procedimientos.GetResources(idAsignatura);
         }
 
         private async void CargaAsignatura()
         {
-            Clases.Classroom classroom = await Clases.Procedimientos.GetClassroom(_id);
-            Classroom = classroom;
+            Classroom = await Clases.Procedimientos.GetClassroom(_id);
         }
 
         private void PhoneApplicationPage_Loaded(object sender, RoutedEventArgs e)
