@@ -58,13 +58,13 @@ namespace CampusIXTEVEL
             }
             else
             {
-                CargaMensaje();
+                EnviarMensaje();
             }
         }
         /// <summary>
         /// Sends from _actualUser.email, loading the user first if it has not loaded yet.
         /// </summary>
-        private async void CargaMensaje()
+        private async void EnviarMensaje()
         {
             MessageMapping message = new MessageMapping();
             message.body = txtContent.Text;

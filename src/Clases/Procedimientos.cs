@@ -151,8 +151,8 @@ namespace CampusIXTEVEL.Clases
 
         public async static Task<bool> Post(string URI, string token, string JSONObject)
         {
-            var trustedHandler = new HttpClientHandler();
-            using var httpClient = new HttpClient(trustedHandler);
+            var handler = new HttpClientHandler();
+            using var httpClient = new HttpClient(handler);
 
             using var request = new HttpRequestMessage(System.Net.Http.HttpMethod.Post, "http://campus-api.example:8080/webapps/campusapi" + URI + "?access_token=" + token);
             StringContent stringContent = new StringContent(JSONObject);
@@ -161,7 +161,7 @@ namespace CampusIXTEVEL.Clases
 
             request.Content = stringContent;
 
-            if (trustedHandler.SupportsTransferEncodingChunked())
+            if (handler.SupportsTransferEncodingChunked())
             {
                 request.Headers.TransferEncodingChunked = true;
             }
